@@ -314,9 +314,9 @@ namespace Pcomm
                 if (cbxPort.SelectedItem != null)
                 {
                     string strPort = cbxPort.SelectedItem.ToString();
-                    // This assumes names like "COM3" and takes the number after the first three
-                    // characters. A name in any other form makes Convert.ToInt32 throw.
-                    strPort = strPort.Substring(3);
+                    // The port number is the digits at the end of the name, as in "COM3" or
+                    // "/dev/ttyS21".
+                    strPort = strPort.Substring(strPort.TrimEnd("0123456789".ToCharArray()).Length);
                     g_Port = Convert.ToInt32(strPort);
 
                     retCode = scomm_func.sio_open(g_Port);
