@@ -43,6 +43,8 @@
 typedef void (*irq_func)(int port);
 typedef int (*tx_func)(int xmitlen, int buflen, unsigned char *buf, int flen);
 
+int sio_cnt_irq(int port, irq_func func, int count);
+
 /* one receive callback thread; sio_close sets stop and the thread frees it */
 struct irq { int port, count; irq_func func; volatile int stop, busy; };
 
@@ -93,9 +95,7 @@ int sio_close(int port)
 
     if (!p)
         return SIO_BADPORT;
-    if (p->irq)
-        p->irq->stop = 1;
-    p->irq = NULL;
+    sio_cnt_irq(port, NULL, 0);
     close(p->fd);
     p->open = 0;
     return SIO_OK;
@@ -303,15 +303,21 @@ static unsigned short crc16(const unsigned char *d, int n)
     return crc;
 }
 
+/* writes what answers the receiver's last C, ACK or NAK */
+static int answer(int fd, const unsigned char *b, int len)
+{
+    usleep(SETTLE_US);
+    tcflush(fd, TCIFLUSH);      /* what came before is no answer to this */
+    return write_all(fd, b, len);
+}
+
 /* sends b until the receiver ACKs it */
 static int send_acked(int fd, const unsigned char *b, int len)
 {
     int tries, r;
 
     for (tries = 0; tries < TRIES; tries++) {
-        usleep(SETTLE_US);
-        tcflush(fd, TCIFLUSH);  /* what came before is no answer to this */
-        if (write_all(fd, b, len) < 0)
+        if (answer(fd, b, len) < 0)
             return SIO_FAIL;
         if ((r = wait_for(fd, ACK, 1)) <= 0)
             return r;
@@ -355,8 +361,7 @@ static int ymodem(int fd, const char *fname, const unsigned char *data, int flen
         if ((r = send_acked(fd, b, frame(b, sent / 1024 + 1, blk, 1024))) != 0)
             return r;
         if (func && func(sent + 1024, sent + size, (unsigned char *)data, flen) == -1) {
-            usleep(SETTLE_US);
-            write_all(fd, cancel, 2);
+            answer(fd, cancel, 2);
             return FT_ABORT;
         }
     }
@@ -367,8 +372,7 @@ static int ymodem(int fd, const char *fname, const unsigned char *data, int flen
     memset(blk, 0, 128);
     if ((r = wait_for(fd, WANTCRC, 0)) != 0)
         return r;
-    usleep(SETTLE_US);
-    return write_all(fd, b, frame(b, 0, blk, 128)) < 0 ? SIO_FAIL : 0;
+    return answer(fd, b, frame(b, 0, blk, 128)) < 0 ? SIO_FAIL : 0;
 }
 
 int sio_FtYmodemTx(int port, char *fname, tx_func func, int key)
