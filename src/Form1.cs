@@ -38,7 +38,8 @@ namespace Pcomm
         // 串口回调函数
         private void PortRecvEvent(Int32 port)
         {
-            if (g_bIsPortOpen)
+            // Nothing is read while a file is sent, so the YMODEM replies stay for sio_FtYmodemTx.
+            if (g_bIsPortOpen && !g_bFileSending)
             {
                 Int32 rxCnt = 0;
                 Byte[] buffer;
@@ -218,9 +219,12 @@ namespace Pcomm
             string text = value.ToString() + "%";
             // The percent text is painted straight onto the bar, so it is not kept. It is drawn
             // before Value changes, so the bar's own repaint can cover it.
-            Font font = new Font("Times New Roman", 8, FontStyle.Regular);
             PointF point = new PointF(pbarSend.Width / 2 - 10, pbarSend.Height / 2 - 10);
-            pbarSend.CreateGraphics().DrawString(text, font, Brushes.Black, point);
+            using (Font font = new Font("Times New Roman", 8, FontStyle.Regular))
+            using (Graphics g = pbarSend.CreateGraphics())
+            {
+                g.DrawString(text, font, Brushes.Black, point);
+            }
             pbarSend.Value = value;
         }
 
@@ -277,6 +281,17 @@ namespace Pcomm
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             g_bIsFormClosed = true;
+            // The receive callback stops with the window. The port is closed too, unless a send
+            // under way keeps it to cancel itself first (see FileTx).
+            if (g_bIsPortOpen)
+            {
+                scomm_func.sio_cnt_irq(g_Port, null, 0);
+                if (!g_bFileSending)
+                {
+                    g_bIsPortOpen = false;
+                    scomm_func.sio_close(g_Port);
+                }
+            }
         }
 
 
@@ -292,10 +307,10 @@ namespace Pcomm
             // echoed only if the device sends it back.
             e.Handled = true;
 
-            if (g_bIsPortOpen && !g_bFileSending)
+            if (g_bIsPortOpen && !g_bFileSending && e.KeyChar <= Byte.MaxValue)
             {
                 // Convert.ToByte throws for characters above 255, so only single-byte key
-                // characters can be sent.
+                // characters are sent.
                 scomm_func.sio_putch(g_Port, Convert.ToByte(e.KeyChar));
             }
         }
@@ -323,15 +338,20 @@ namespace Pcomm
                     if (retCode == scomm_func.SIO_OK)
                     {
                         // DTR and RTS are driven low right after the open, before the baud rate is
-                        // set and the queues are flushed.
+                        // set and the queues are flushed. A line without DTR and RTS, such as a
+                        // pseudo-terminal, fails both and still works; from the baud rate on, a
+                        // failure closes the port again.
                         retCode = scomm_func.sio_DTR(g_Port, 0);
                         retCode = scomm_func.sio_RTS(g_Port, 0);
                         retCode = scomm_func.sio_baud(g_Port, Convert.ToInt32(cbxBaudrate.SelectedItem));
-                        retCode = scomm_func.sio_flush(g_Port, 2);
+                        if (retCode == scomm_func.SIO_OK) retCode = scomm_func.sio_flush(g_Port, 2);
                         // The receive callback is armed last, after the flush, so data that was
                         // already queued is not shown.
-                        retCode = scomm_func.sio_cnt_irq(g_Port, pPortRecv, 1);
-
+                        if (retCode == scomm_func.SIO_OK) retCode = scomm_func.sio_cnt_irq(g_Port, pPortRecv, 1);
+                        if (retCode != scomm_func.SIO_OK) scomm_func.sio_close(g_Port);
+                    }
+                    if (retCode == scomm_func.SIO_OK)
+                    {
                         // Port controls are locked while open, because g_Port and the baud rate
                         // are read only at open time.
                         g_bIsPortOpen = true;

@@ -147,6 +147,7 @@ namespace Pcomm.Tests
             Type('x');
             OpenBoard();
             Type('h');
+            Type('中');  // above 255: not sent, and no exception
             Type('i');
             WaitForMsg("hi");
             Assert.AreEqual("hi", Msg);
@@ -223,7 +224,12 @@ namespace Pcomm.Tests
             form.FormClosing += (s, e) => e.Cancel = true;  // keeps the form, to see the send end
             form.Close();
             WaitForMsg("已经取消发送!", 15);
-            WaitForMsg("board: update failed", 15);
+            // The receive callback stopped with the window: once the board has read the CANs,
+            // which the open's flush would drop, the port is opened again, where it echoes.
+            WaitFor(() => false, 0.5);
+            Click("btnOpenPort");
+            Click("btnOpenPort");
+            Assert.IsTrue(WaitFor(() => { Type('z'); return WaitFor(() => Msg.EndsWith("z"), 0.5); }, 5), Msg);
         }
     }
 }

@@ -101,28 +101,30 @@ int sio_close(int port)
     return SIO_OK;
 }
 
+/* the kernel's struct termios2 (asm/termbits.h clashes with termios.h): it takes any rate,
+ * such as the 14400, 56000, 128000 and 256000 that have no B constant */
+struct termios2 {
+    tcflag_t c_iflag, c_oflag, c_cflag, c_lflag;
+    cc_t c_line, c_cc[19];
+    speed_t c_ispeed, c_ospeed;
+};
+#define BOTHER 0010000
+#define IBSHIFT 16
+
 int sio_baud(int port, int speed)
 {
-    static const struct { int speed; speed_t code; } speeds[] = {
-        {110, B110}, {300, B300}, {600, B600}, {1200, B1200}, {2400, B2400},
-        {4800, B4800}, {9600, B9600}, {19200, B19200}, {38400, B38400},
-        {57600, B57600}, {115200, B115200}
-    };
     struct port *p = get(port);
-    struct termios t;
-    size_t i;
+    struct termios2 t;
 
     if (!p)
         return SIO_BADPORT;
-    for (i = 0; i < sizeof speeds / sizeof speeds[0]; i++)
-        if (speeds[i].speed == speed) {
-            if (tcgetattr(p->fd, &t) != 0)
-                return SIO_FAIL;
-            cfsetispeed(&t, speeds[i].code);
-            cfsetospeed(&t, speeds[i].code);
-            return tcsetattr(p->fd, TCSANOW, &t) == 0 ? SIO_OK : SIO_FAIL;
-        }
-    return SIO_BADPARM;
+    if (speed <= 0)
+        return SIO_BADPARM;
+    if (ioctl(p->fd, TCGETS2, &t) != 0)
+        return SIO_FAIL;
+    t.c_cflag = (t.c_cflag & ~(CBAUD | CBAUD << IBSHIFT)) | BOTHER | BOTHER << IBSHIFT;
+    t.c_ispeed = t.c_ospeed = speed;
+    return ioctl(p->fd, TCSETS2, &t) == 0 ? SIO_OK : SIO_FAIL;
 }
 
 static int set_line(int port, int bit, int mode)
