@@ -109,7 +109,6 @@ struct termios2 {
     speed_t c_ispeed, c_ospeed;
 };
 #define BOTHER 0010000
-#define IBSHIFT 16
 
 int sio_baud(int port, int speed)
 {
@@ -122,7 +121,7 @@ int sio_baud(int port, int speed)
         return SIO_BADPARM;
     if (ioctl(p->fd, TCGETS2, &t) != 0)
         return SIO_FAIL;
-    t.c_cflag = (t.c_cflag & ~(CBAUD | CBAUD << IBSHIFT)) | BOTHER | BOTHER << IBSHIFT;
+    t.c_cflag = (t.c_cflag & ~(CBAUD | CIBAUD)) | BOTHER;  /* no input rate: it follows the output */
     t.c_ispeed = t.c_ospeed = speed;
     return ioctl(p->fd, TCSETS2, &t) == 0 ? SIO_OK : SIO_FAIL;
 }
