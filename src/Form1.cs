@@ -46,7 +46,6 @@ namespace Pcomm
 
                 string str = null;
 
-                rxCnt = 0;
                 // Reads only what is queued right now. A zero count just returns, so bytes that
                 // arrive later come with a later event.
                 rxCnt = scomm_func.sio_iqueue(g_Port);
@@ -99,9 +98,6 @@ namespace Pcomm
                 ofd.FilterIndex = 1;
                 if (ofd.ShowDialog() == DialogResult.OK)
                 {
-                    scomm_func.pFileTx pfxtx;
-                    pfxtx = new scomm_func.pFileTx(FileTx);
-
                     rtxbMsgAppend("打开文件 \"" + ofd.FileName + "\"  [" + ofd.SafeFileName + "]\r\n", Color.Black);
                     btnOpenPort.Enabled = false;
                     btnStartIap.Enabled = false;
