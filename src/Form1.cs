@@ -132,7 +132,7 @@ namespace Pcomm
             // The queues are flushed first so leftover device replies do not mix into the YMODEM
             // handshake. The transfer is not started if the flush fails.
             retCode = scomm_func.sio_flush(g_Port, 1);
-            if (retCode == 0)
+            if (retCode == scomm_func.SIO_OK)
             {
                 retCode = scomm_func.sio_FtYmodemTx(g_Port, fn.ToString(), new scomm_func.pFileTx(FileTx), 27);
 
@@ -140,7 +140,7 @@ namespace Pcomm
                 // cancel, not a failure.
                 switch (retCode)
                 {
-                    case 0:
+                    case scomm_func.SIO_OK:
                         this.Invoke(new Action(() =>
                         {
                             SetProcessValue(pbarSend.Maximum);                          
