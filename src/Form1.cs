@@ -249,7 +249,7 @@ namespace Pcomm
                     // would throw or block.
                     if (g_bIsFormClosed)
                     {
-                        return -1; //【第一步】关闭窗口时和强制关闭应用程序时,取消发送
+                        return -1; //关闭窗口时和强制关闭应用程序时,取消发送
                     }
                     try
                     {
@@ -268,7 +268,7 @@ namespace Pcomm
             // was skipped.
             if (g_bFileTxCanceld)
             {
-                return -1; //【第二步】点击取消按键时,取消发送
+                return -1; //点击取消按键时,取消发送
             }
             return 0;
         }
