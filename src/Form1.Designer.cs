@@ -17,7 +17,7 @@ namespace Pcomm
         private System.Windows.Forms.ComboBox cbxPort;
         private System.Windows.Forms.ComboBox cbxBaudrate;
         private System.Windows.Forms.Label labPort;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label labBaudrate;
         private System.Windows.Forms.Button btnOpenPort;
         private System.Windows.Forms.Button btnMsgClear;
         private System.Windows.Forms.Button btnScanPort;
@@ -52,7 +52,7 @@ namespace Pcomm
             this.cbxPort = new System.Windows.Forms.ComboBox();
             this.cbxBaudrate = new System.Windows.Forms.ComboBox();
             this.labPort = new System.Windows.Forms.Label();
-            this.label1 = new System.Windows.Forms.Label();
+            this.labBaudrate = new System.Windows.Forms.Label();
             this.btnOpenPort = new System.Windows.Forms.Button();
             this.btnMsgClear = new System.Windows.Forms.Button();
             this.btnScanPort = new System.Windows.Forms.Button();
@@ -140,14 +140,14 @@ namespace Pcomm
             this.labPort.TabIndex = 9;
             this.labPort.Text = "Port";
             // 
-            // label1
+            // labBaudrate
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(134, 9);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(53, 12);
-            this.label1.TabIndex = 10;
-            this.label1.Text = "Baudrate";
+            this.labBaudrate.AutoSize = true;
+            this.labBaudrate.Location = new System.Drawing.Point(134, 9);
+            this.labBaudrate.Name = "labBaudrate";
+            this.labBaudrate.Size = new System.Drawing.Size(53, 12);
+            this.labBaudrate.TabIndex = 10;
+            this.labBaudrate.Text = "Baudrate";
             // 
             // btnOpenPort
             // 
@@ -157,7 +157,7 @@ namespace Pcomm
             this.btnOpenPort.TabIndex = 11;
             this.btnOpenPort.Text = "Open Port";
             this.btnOpenPort.UseVisualStyleBackColor = true;
-            this.btnOpenPort.Click += new System.EventHandler(this.btnOpenPort_Click_1);
+            this.btnOpenPort.Click += new System.EventHandler(this.btnOpenPort_Click);
             // 
             // btnMsgClear
             // 
@@ -198,7 +198,7 @@ namespace Pcomm
             this.Controls.Add(this.btnScanPort);
             this.Controls.Add(this.btnMsgClear);
             this.Controls.Add(this.btnOpenPort);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labBaudrate);
             this.Controls.Add(this.labPort);
             this.Controls.Add(this.cbxBaudrate);
             this.Controls.Add(this.cbxPort);

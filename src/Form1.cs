@@ -316,7 +316,7 @@ namespace Pcomm
             e.Handled = true;
         }
 
-        private void btnOpenPort_Click_1(object sender, EventArgs e)
+        private void btnOpenPort_Click(object sender, EventArgs e)
         {
             Int32 retCode = 0;
 
